@@ -130,7 +130,7 @@ namespace Quavilor.SecondScreen.Diagnostics
         {
             StringBuilder builder = new StringBuilder(log);
             // Masks the first two characters of every four; an odd trailing character stays
-            // visible, so "abcde" becomes "**cd*".
+            // visible, so "abcde" becomes "**cde".
             for (int i = 0; i < builder.Length - 1; i += 4)
             {
                 builder[i] = '*';
