@@ -9,7 +9,8 @@ using Windows.Networking.Connectivity;
 using Windows.Networking.NetworkOperators;
 
 // The host's part, through the stand-ins in stubs/: the hotspot on, two Wi-Fi Direct devices paired.
-await NetworkOperatorTetheringManager.CreateFromConnectionProfile(NetworkInformation.GetInternetConnectionProfile()).StartTetheringAsync();
+var hotspot = NetworkOperatorTetheringManager.CreateFromConnectionProfile(NetworkInformation.GetInternetConnectionProfile());
+await hotspot.StartTetheringAsync();
 DeviceInformation[] devices = { await DeviceInformation.CreateFromIdAsync("WiFiDirect#Phone"), await DeviceInformation.CreateFromIdAsync("WiFiDirect#Tablet") };
 foreach (DeviceInformation device in devices)
 {
@@ -24,8 +25,8 @@ Console.WriteLine("MaskString(\"abcdefgh\") = " + Log.MaskString("abcdefgh"));
 
 Console.WriteLine("IsMobileHotspotOn() = " + MobileHotsot.IsMobileHotspotOn());
 MobileHotsot.TurnOffMobileHotspot();
-// TurnOffMobileHotspot is async void: wait until the hotspot leaves its On state.
-for (int i = 0; i < 100 && MobileHotsot.IsMobileHotspotOn(); i++)
+// TurnOffMobileHotspot is async void: wait for the hotspot to reach its new state.
+for (int i = 0; i < 100 && hotspot.TetheringOperationalState != TetheringOperationalState.Off; i++)
 {
     await Task.Delay(50);
 }

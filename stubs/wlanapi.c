@@ -159,8 +159,8 @@ uint32_t WlanRegisterNotification(void *handle, uint32_t notifSource, int32_t ig
     while (deliveries > 0)
         pthread_cond_wait(&delivered, &lock);
     notificationSource = notifSource;
-    notificationCallback = notifSource == 0 ? NULL : callback;
-    notificationContext = notifSource == 0 ? NULL : callbackContext;
+    notificationCallback = callback;
+    notificationContext = callbackContext;
     pthread_mutex_unlock(&lock);
     return ERROR_SUCCESS;
 }
