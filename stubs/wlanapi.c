@@ -152,12 +152,14 @@ int32_t WlanSetInterface(void *handle, const GUID *interfaceGuid, int32_t opCode
 }
 
 uint32_t WlanRegisterNotification(void *handle, uint32_t notifSource, int32_t ignoreDuplicate,
-    WLAN_NOTIFICATION_CALLBACK callback, void *callbackContext, void *reserved, uint32_t prevNotifSource)
+    WLAN_NOTIFICATION_CALLBACK callback, void *callbackContext, void *reserved, uint32_t *prevNotifSource)
 {
     pthread_mutex_lock(&lock);
     /* Waits for a delivery in flight, so that a callback being replaced is not freed while it runs. */
     while (deliveries > 0)
         pthread_cond_wait(&delivered, &lock);
+    if (prevNotifSource != NULL)
+        *prevNotifSource = notificationSource;
     notificationSource = notifSource;
     notificationCallback = callback;
     notificationContext = callbackContext;

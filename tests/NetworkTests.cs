@@ -48,8 +48,25 @@ namespace Quavilor.SecondScreen.Tests
             var changes = new ConcurrentQueue<bool>();
             var stateChecks = new ConcurrentQueue<string>();
             using var changed = new ManualResetEventSlim();
-            EventHandler<bool> onChanged = (sender, isWiFiOn) => { changes.Enqueue(isWiFiOn); changed.Set(); };
-            EventHandler<string> onLog = (sender, log) => { if (log.Contains("currentWiFiState")) stateChecks.Enqueue(log); };
+            using var deregistering = new ManualResetEventSlim();
+            EventHandler<bool> onChanged = (sender, isWiFiOn) =>
+            {
+                changes.Enqueue(isWiFiOn);
+                changed.Set();
+                // The second notification is still to come: let deregistering start and the
+                // garbage collector run before it arrives.
+                deregistering.Wait(TimeSpan.FromSeconds(5));
+                Thread.Sleep(100);
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+            };
+            EventHandler<string> onLog = (sender, log) =>
+            {
+                if (log.Contains("currentWiFiState"))
+                    stateChecks.Enqueue(log);
+                if (log.Contains("[DeregisterNotification]"))
+                    deregistering.Set();
+            };
             wifi.WiFiRadioStateChanged += onChanged;
             Log.LogUpdated += onLog;
             try
@@ -59,7 +76,8 @@ namespace Quavilor.SecondScreen.Tests
 
                 wifi.TurnOnWiFi();
                 Assert.True(changed.Wait(TimeSpan.FromSeconds(5)));
-                // The stand-in lets deregistering wait for the notification still in flight.
+                // Deregistering waits for the notification still in flight, whose callback must
+                // stay alive until then.
                 wifi.DeregisterNotification();
 
                 Assert.Equal(2, stateChecks.Count);

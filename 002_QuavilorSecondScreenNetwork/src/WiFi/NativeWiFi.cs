@@ -87,7 +87,7 @@ namespace Quavilor.SecondScreen.Network.WiFi
                 WLAN_NOTIFICATION_CALLBACK funcCallback,
                 IntPtr pCallbackContext,
                 IntPtr pReserved,
-                uint pdwPrevNotifSource);
+                IntPtr pdwPrevNotifSource);
 
         #endregion
 

@@ -137,11 +137,11 @@ namespace Quavilor.SecondScreen.Network.WiFi
             Log.Write("(+)");
 
 #pragma warning disable CA1416 // This call site is reachable on all platforms. 'NetworkInterface.GetAllNetworkInterfaces()' is unsupported on: 'ios', 'maccatalyst', 'tvos'
-            // Matches by the adapter's display name, so an adapter renamed or numbered by Windows
-            // is not found and the caller gets Guid.Empty.
+            // Matches by the adapter's display name first, then takes the first wireless adapter,
+            // since Windows localizes, numbers or lets the user rename that name.
             var nic = NetworkInterface.GetAllNetworkInterfaces().FirstOrDefault(x => 
                 x.Name == "Wi-Fi" || x.Name == "WiFi"
-            );
+            ) ?? NetworkInterface.GetAllNetworkInterfaces().FirstOrDefault(x => x.NetworkInterfaceType == NetworkInterfaceType.Wireless80211);
 #pragma warning restore CA1416 // This call site is reachable on all platforms. 'NetworkInterface.GetAllNetworkInterfaces()' is unsupported on: 'ios', 'maccatalyst', 'tvos'
 
             if (nic == null)
@@ -163,6 +163,9 @@ namespace Quavilor.SecondScreen.Network.WiFi
             // change.
             previousWiFiState = IsWiFiOn();
 
+            // A callback in flight may still run the delegate being replaced until registering
+            // returns.
+            var previousCallback = notificationCallback;
             notificationCallback = (data, context) =>
             {
                 var wlanNotificationData = Marshal.PtrToStructure<NativeWiFi.WLAN_NOTIFICATION_DATA>(data);
@@ -193,7 +196,8 @@ namespace Quavilor.SecondScreen.Network.WiFi
                 notificationCallback,
                 IntPtr.Zero,
                 IntPtr.Zero,
-                NativeWiFi.WLAN_NOTIFICATION_SOURCE_NONE);
+                IntPtr.Zero);
+            GC.KeepAlive(previousCallback);
 
             Log.Write("WlanRegisterNotification = " + ret);
         }
@@ -201,9 +205,9 @@ namespace Quavilor.SecondScreen.Network.WiFi
         public void DeregisterNotification()
         {
             Log.Write("(+)");
-            // Registering with source NONE turns notifications off; the field is replaced only
-            // after that call, so the old delegate can still be collected if a callback is in
-            // flight.
+            // Registering with source NONE turns notifications off and waits for a callback in
+            // flight, so the old delegate is kept alive until that call returns.
+            var previousCallback = notificationCallback;
             notificationCallback = (data, context) => { };
 
             uint ret = NativeWiFi.WlanRegisterNotification(handle,
@@ -212,7 +216,8 @@ namespace Quavilor.SecondScreen.Network.WiFi
                 notificationCallback,
                 IntPtr.Zero,
                 IntPtr.Zero,
-                NativeWiFi.WLAN_NOTIFICATION_SOURCE_NONE);
+                IntPtr.Zero);
+            GC.KeepAlive(previousCallback);
 
             Log.Write("WlanRegisterNotification = " + ret);
         }
