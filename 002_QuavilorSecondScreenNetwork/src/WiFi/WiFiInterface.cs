@@ -139,9 +139,10 @@ namespace Quavilor.SecondScreen.Network.WiFi
 #pragma warning disable CA1416 // This call site is reachable on all platforms. 'NetworkInterface.GetAllNetworkInterfaces()' is unsupported on: 'ios', 'maccatalyst', 'tvos'
             // Matches by the adapter's display name first, then takes the first wireless adapter,
             // since Windows localizes, numbers or lets the user rename that name.
-            var nic = NetworkInterface.GetAllNetworkInterfaces().FirstOrDefault(x => 
+            var nics = NetworkInterface.GetAllNetworkInterfaces();
+            var nic = nics.FirstOrDefault(x => 
                 x.Name == "Wi-Fi" || x.Name == "WiFi"
-            ) ?? NetworkInterface.GetAllNetworkInterfaces().FirstOrDefault(x => x.NetworkInterfaceType == NetworkInterfaceType.Wireless80211);
+            ) ?? nics.FirstOrDefault(x => x.NetworkInterfaceType == NetworkInterfaceType.Wireless80211);
 #pragma warning restore CA1416 // This call site is reachable on all platforms. 'NetworkInterface.GetAllNetworkInterfaces()' is unsupported on: 'ios', 'maccatalyst', 'tvos'
 
             if (nic == null)
