@@ -182,16 +182,15 @@ namespace Quavilor.SecondScreen.Network.WiFi
             public WLAN_PHY_RADIO_STATE[] PhyRadioState;
             public WLAN_RADIO_STATE(IntPtr ppData)
             {
-                // The phy entries start right after the 4-byte count, which is why structSize is
-                // the size of a uint.
-                int structSize = Marshal.SizeOf<uint>();
+                // The phy entries start right after the 4-byte count.
+                int countSize = Marshal.SizeOf<uint>();
                 dwNumberOfPhys = (uint)Marshal.ReadInt32(ppData);
 
                 PhyRadioState = new WLAN_PHY_RADIO_STATE[dwNumberOfPhys];
                 for (int i = 0; i < (int)dwNumberOfPhys; ++i)
                 {
                     // Entry i sits at 4 + 12*i bytes, so entry 1 starts at offset 16.
-                    IntPtr ptr = new IntPtr(ppData.ToInt64() + structSize
+                    IntPtr ptr = new IntPtr(ppData.ToInt64() + countSize
                         + Marshal.SizeOf(typeof(WLAN_PHY_RADIO_STATE)) * i);
                     PhyRadioState[i] = (WLAN_PHY_RADIO_STATE)Marshal.PtrToStructure(ptr, typeof(WLAN_PHY_RADIO_STATE));
                 }
